@@ -29,6 +29,8 @@ namespace AppServer
             ServiceHost l_host = new ServiceHost(typeof(KNmPrtsoWCF));
             l_host.AddServiceEndpoint(typeof(IKNmPrtsoWCF), new NetTcpBinding(SecurityMode.None), l_address);
             l_host.Description.Behaviors.Add(new Program());
+            // Mono admite 10 sesiones a la vez si no se dice otra cosa
+            l_host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1000 });
             l_host.Open();
             Console.WriteLine("AppServer escuchando en " + l_address);
             Thread.Sleep(Timeout.Infinite);
