@@ -244,7 +244,7 @@ namespace AppServer
                 }
                 catch (Exception ex)
                 {
-                    l_errores.Add(ex.Message);
+                    l_errores.Add(ex.Message.Replace("\n", " "));
                 }
             }
             ErrorCount = l_errores.Count;

@@ -16,13 +16,13 @@ namespace KNmPrtsoBD.Tests
             g_server = server;
         }
 
-        KNmPrtso Conectar(string pStUsuario = "ADMIN", string pStClave = "clave")
+        KNmPrtso Conectar()
         {
             KNmPrtso l_com = new KNmPrtso();
             l_com.Set_Appserver("127.0.0.1", g_server.Port);
             object l_out;
             string l_error;
-            Assert.Equal(0, l_com.ProgramLogin(new object[] { pStUsuario, pStClave }, out l_out, out l_error));
+            Assert.Equal(0, l_com.ProgramLogin(new object[] { "ADMIN", "clave" }, out l_out, out l_error));
             return l_com;
         }
 
