@@ -69,7 +69,8 @@ namespace KNmPrtsoBD
         }
 
         /// <summary>
-        /// Communication and timeout failures reconnect and retry the call once.
+        /// Communication failures reconnect and retry the call once. Timeouts do not retry, since the
+        /// server may have applied the delta; they raise the inactivity message.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -93,10 +94,7 @@ namespace KNmPrtsoBD
             }
             catch (TimeoutException tEx)
             {
-                //Se reintenta restableciendo la conexión con el appserver
-                InicializaServer();
-                object l_result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return l_result != null ? l_result : DBNull.Value;
+                throw new COMException(tEx.GetType().FullName + Message);
             }
             catch( Exception ex)
             {
@@ -320,7 +318,7 @@ namespace KNmPrtsoBD
 
         /// <summary>
         /// Returns the service's login code. Communication and timeout failures do not throw; they
-        /// return 0 with the exception message in p_txtError and 0 in p_data_out.
+        /// return 1 with the exception message in p_txtError and 0 in p_data_out.
         /// </summary>
         public int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError)
         {
@@ -345,13 +343,13 @@ namespace KNmPrtsoBD
             {
                 p_data_out = 0;
                 p_txtError = cEx.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException tEx)
             {
                 p_data_out = 0;
                 p_txtError = tEx.Message; ;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -534,8 +532,8 @@ namespace KNmPrtsoBD
         }
 
         /// <summary>
-        /// Communication and timeout failures reconnect and repeat the script once. A script that
-        /// partly ran before the failure can therefore run a second time.
+        /// Communication failures reconnect and repeat the script once. Timeouts do not repeat it,
+        /// since the server may have run it; they raise the inactivity message.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -566,14 +564,7 @@ namespace KNmPrtsoBD
             }
             catch (TimeoutException tEx)
             {
-                //Se reintenta restableciendo la conexión con el appserver
-                InicializaServer();
-                object[] l_data = (object[])pDataIN;
-                object[] l_dataOut;
-                int l_ret = com.EjecutarSQL(l_data, out l_dataOut, out pStError);
-                pDataOUT = l_dataOut;
-
-                return l_ret;
+                throw new COMException(tEx.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

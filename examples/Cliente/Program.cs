@@ -18,7 +18,7 @@ namespace Cliente
 
             object l_dataOut;
             string l_error;
-            if (l_com.ProgramLogin(new object[] { args[2], args[3] }, out l_dataOut, out l_error) != 0 || !String.IsNullOrEmpty(l_error))
+            if (l_com.ProgramLogin(new object[] { args[2], args[3] }, out l_dataOut, out l_error) != 0)
             {
                 Console.WriteLine("Error de login: " + l_error);
                 l_com.Dispose();

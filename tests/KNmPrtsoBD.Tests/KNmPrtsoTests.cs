@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace KNmPrtsoBD.Tests
@@ -36,6 +38,29 @@ namespace KNmPrtsoBD.Tests
             return (string)((object[])l_out)[0];
         }
 
+        /// <summary>
+        /// Un script que tarda unos segundos en el servidor
+        /// </summary>
+        const string LENTO = "WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 10000000) SELECT count(*) FROM c";
+
+        /// <summary>
+        /// Acorta a 300 ms el tiempo que el canal actual de pCom espera cada respuesta
+        /// </summary>
+        static void Acortar(KNmPrtso pCom)
+        {
+            object l_canal = typeof(KNmPrtso).GetField("com", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(pCom);
+            ((IContextChannel)l_canal).OperationTimeout = TimeSpan.FromMilliseconds(300);
+        }
+
+        /// <summary>
+        /// Espera un segundo: mientras el AppServer de reemplazo no logra responder a un canal que el
+        /// cliente abortó, Mono pierde la conexión que se abra en ese momento
+        /// </summary>
+        static void Calmar()
+        {
+            Task.Delay(1000).Wait();
+        }
+
         [Fact]
         public void SetAppserver_ConnectsToTheGivenServer_AndAnUnreachableOneGivesTheLoginError()
         {
@@ -44,9 +69,11 @@ namespace KNmPrtsoBD.Tests
             string l_error;
             string l_muerto = AppServerFixture.PuertoLibre();
             l_com.Set_Appserver("127.0.0.1", l_muerto);
-            Assert.Equal(0, l_com.ProgramLogin(new object[] { "ADMIN", "clave" }, out l_out, out l_error));
+            Assert.Equal(1, l_com.ProgramLogin(new object[] { "ADMIN", "clave" }, out l_out, out l_error));
             Assert.Equal(0, l_out);
             Assert.Contains("127.0.0.1:" + l_muerto, l_error);
+            // La reconexión tampoco llega al servidor
+            Assert.Contains("127.0.0.1:" + l_muerto, Assert.Throws<COMException>(() => l_com.AS_GetProviderNames()).Message);
 
             l_com.Set_Appserver("127.0.0.1", g_server.Port);
             Assert.Equal(0, l_com.ProgramLogin(new object[] { "ADMIN", "clave" }, out l_out, out l_error));
@@ -127,6 +154,14 @@ namespace KNmPrtsoBD.Tests
             Assert.Equal(1, l_com.EjecutarSQL(new object[] { "SELEC 1" }, out l_out, out l_error));
             Assert.Empty((object[])l_out);
             Assert.Contains("syntax error", l_error);
+
+            // Un script que pasa el tiempo de espera del cliente corre una sola vez
+            KNmPrtso l_otro = Conectar();
+            string l_dato = Guid.NewGuid().ToString("N");
+            Acortar(l_com);
+            Assert.Throws<COMException>(() => l_com.EjecutarSQL(new object[] { "INSERT INTO RMT (DATO) VALUES ('" + l_dato + "'); " + LENTO }, out l_out, out l_error));
+            Assert.Equal("n\n1", Consulta(l_otro, "SELECT count(*) AS n FROM RMT WHERE DATO = '" + l_dato + "'"));
+            Calmar();
         }
 
         [Fact]
@@ -152,6 +187,19 @@ namespace KNmPrtsoBD.Tests
             Assert.Equal(DBNull.Value, l_com.AS_ApplyUpdates("PROGRAMAS", "COD_PROG|PATH\n" + l_codigo + "|/a.exe", -1, out l_errores, ref l_owner));
             Assert.Equal(0, l_errores);
             Assert.Equal("PATH\n/a.exe", Consulta(l_com, "SELECT PATH FROM PROGRAMAS WHERE COD_PROG = '" + l_codigo + "'"));
+
+            // Con el servidor ocupado pasa el tiempo de espera del cliente, y el delta no se aplica otra vez
+            KNmPrtso l_otro = Conectar();
+            object l_out;
+            string l_error;
+            Task l_ocupado = Task.Run(() => l_otro.EjecutarSQL(new object[] { LENTO }, out l_out, out l_error));
+            Task.Delay(200).Wait();
+            l_codigo = Guid.NewGuid().ToString("N");
+            Acortar(l_com);
+            Assert.Throws<COMException>(() => l_com.AS_ApplyUpdates("PROGRAMAS", "COD_PROG|PATH\n" + l_codigo + "|/a.exe", -1, out l_errores, ref l_owner));
+            l_ocupado.Wait();
+            Calmar();
+            Assert.Equal("PATH\n/a.exe", Consulta(l_otro, "SELECT PATH FROM PROGRAMAS WHERE COD_PROG = '" + l_codigo + "'"));
         }
 
         [Fact]
