@@ -63,8 +63,10 @@ namespace KNmPrtsoBD
 
             KactusDiscovery.ServiceWrapper<ServiceReference.IKNmPrtsoWCF> comm = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmPrtsoWCF>(valueA, valueB);
 
-            // Each call replaces the channel the wrapper exposes. All later calls and retries go
-            // through this one field.
+            // Each call aborts the previous channel, releasing its connection, and replaces it with
+            // the channel the wrapper exposes. All later calls and retries go through this one field.
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             com = comm.Channel;
         }
 
