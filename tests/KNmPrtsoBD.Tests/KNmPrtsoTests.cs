@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using System.Threading.Tasks;
+using System.Threading;
 using Xunit;
 
 namespace KNmPrtsoBD.Tests
@@ -58,7 +58,7 @@ namespace KNmPrtsoBD.Tests
         /// </summary>
         static void Calmar()
         {
-            Task.Delay(1000).Wait();
+            Thread.Sleep(1000);
         }
 
         [Fact]
@@ -192,12 +192,13 @@ namespace KNmPrtsoBD.Tests
             KNmPrtso l_otro = Conectar();
             object l_out;
             string l_error;
-            Task l_ocupado = Task.Run(() => l_otro.EjecutarSQL(new object[] { LENTO }, out l_out, out l_error));
-            Task.Delay(200).Wait();
+            Thread l_ocupado = new Thread(() => l_otro.EjecutarSQL(new object[] { LENTO }, out l_out, out l_error));
+            l_ocupado.Start();
+            Thread.Sleep(200);
             l_codigo = Guid.NewGuid().ToString("N");
             Acortar(l_com);
             Assert.Throws<COMException>(() => l_com.AS_ApplyUpdates("PROGRAMAS", "COD_PROG|PATH\n" + l_codigo + "|/a.exe", -1, out l_errores, ref l_owner));
-            l_ocupado.Wait();
+            l_ocupado.Join();
             Calmar();
             Assert.Equal("PATH\n/a.exe", Consulta(l_otro, "SELECT PATH FROM PROGRAMAS WHERE COD_PROG = '" + l_codigo + "'"));
         }
