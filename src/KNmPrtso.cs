@@ -35,15 +35,15 @@ namespace KNmPrtsoBD
         /// Server and port kept so InicializaServer can rebuild the channel after a lost
         /// connection.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_server;
+        string g_port;
 
         /// <summary>
         /// Envía una inicialización para reconectar con el AppServer y luego ejecuta el mismo método que se ejecutó por falta de conexión
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -58,8 +58,8 @@ namespace KNmPrtsoBD
         public void Set_Appserver(string valueA, string valueB)
         {
             // Stored before the channel is built so later reconnections reuse the same endpoint.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = valueA;
+            g_port = valueB;
 
             KactusDiscovery.ServiceWrapper<ServiceReference.IKNmPrtsoWCF> comm = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmPrtsoWCF>(valueA, valueB);
 
