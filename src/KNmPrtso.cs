@@ -87,7 +87,7 @@ namespace KNmPrtsoBD
             {
                 throw new COMException(sFfex.Message);
             }
-            catch (System.ServiceModel.CommunicationException sCex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 //Se reintenta restableciendo la conexión con el appserver
                 InicializaServer();
@@ -136,7 +136,7 @@ namespace KNmPrtsoBD
             {
                 throw new COMException(fEx.Message);
             }
-            catch (System.ServiceModel.CommunicationException sCex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 //Se reintenta restableciendo la conexión con el appserver
                 InicializaServer();
@@ -144,7 +144,7 @@ namespace KNmPrtsoBD
                 Params = "";
                 return l_result; 
             }
-            catch (TimeoutException tEx)
+            catch (TimeoutException)
             {
                 //Se reintenta restableciendo la conexión con el appserver
                 InicializaServer();
@@ -185,7 +185,7 @@ namespace KNmPrtsoBD
             {
                 throw new COMException(sFfex.Message);
             }
-            catch (System.ServiceModel.CommunicationException sCex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 //Se reintenta restableciendo la conexión con el appserver
                 InicializaServer();
@@ -216,7 +216,7 @@ namespace KNmPrtsoBD
             {
                 throw new COMException(sFfex.Message);
             }
-            catch (System.ServiceModel.CommunicationException sCex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 //Se reintenta restableciendo la conexión con el appserver
                 InicializaServer();
@@ -245,7 +245,7 @@ namespace KNmPrtsoBD
             {
                 throw new COMException(sFfex.Message);
             }
-            catch (System.ServiceModel.CommunicationException sCex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 //Se reintenta restableciendo la conexión con el appserver
                 InicializaServer();
@@ -274,7 +274,7 @@ namespace KNmPrtsoBD
             {
                 throw new COMException(sFfex.Message);
             }
-            catch (System.ServiceModel.CommunicationException sCex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 //Se reintenta restableciendo la conexión con el appserver
                 InicializaServer();
@@ -552,7 +552,7 @@ namespace KNmPrtsoBD
             {
                 throw new COMException(fEx.Message);
             }
-            catch (System.ServiceModel.CommunicationException cEx)
+            catch (System.ServiceModel.CommunicationException)
             {
                 //Se reintenta restableciendo la conexión con el appserver
                 InicializaServer();
