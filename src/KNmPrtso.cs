@@ -350,7 +350,7 @@ namespace KNmPrtsoBD
             catch (TimeoutException tEx)
             {
                 p_data_out = 0;
-                p_txtError = tEx.Message; ;
+                p_txtError = tEx.Message;
                 return 1;
             }
             catch (Exception ex)
@@ -487,8 +487,7 @@ namespace KNmPrtsoBD
             try
             {
                 Object[] l_pDataIN = (object[])pDataIN;
-                int l_Ret = com.GenerarRMT(l_pDataIN);
-                return l_Ret;
+                return com.GenerarRMT(l_pDataIN);
             }
             catch (System.ServiceModel.FaultException fEx)
             {
